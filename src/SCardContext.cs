@@ -216,11 +216,15 @@ namespace PCSC
                     {
                         byte[] gbytes = ASCIIEncoding.Unicode.GetBytes(group);
                         b.AddRange(gbytes);
+                        // Each name is closed by a UTF-16 zero character, two zero bytes.
+                        b.Add(0);
                         b.Add(0);
                     }
                 }
                 b.Add(0);
-                // If every name was skipped, the block is a single zero byte rather than null.
+                b.Add(0);
+                // If every name was skipped, the block is a single zero character (two zero
+                // bytes) rather than null.
                 groupsBytes = b.ToArray();
             }
 

@@ -31,13 +31,14 @@ namespace PCSC.Tests
         }
 
         [Fact]
-        public void ListReadersOfAllOneOrNoGroup()
+        public void ListReadersOfAllOneTwoOrNoGroup()
         {
             using (SCardContext context = new SCardContext())
             {
                 context.Establish(SCardScope.User);
                 Assert.Equal(new[] { "Reader A", "Reader B", "Reader C" }, context.ListReaders());
                 Assert.Equal(new[] { "Reader A" }, context.ListReaders(new string[] { "Group1", null }));
+                Assert.Equal(new[] { "Reader A", "Reader B" }, context.ListReaders(new string[] { "Group1", "Group2" }));
                 Assert.Empty(context.ListReaders(new string[] { "NoGroup" }));
             }
         }

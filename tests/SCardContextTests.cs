@@ -1,4 +1,3 @@
-using PCSC;
 using Xunit;
 
 namespace PCSC.Tests

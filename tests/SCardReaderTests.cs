@@ -1,5 +1,4 @@
 using System;
-using PCSC;
 using Xunit;
 
 namespace PCSC.Tests
@@ -30,12 +29,12 @@ namespace PCSC.Tests
         }
 
         [Fact]
-        public void ConnectSetsActiveProtocol()
+        public void ConnectSetsActiveProtocolAndConnectAgainDropsThePreviousConnection()
         {
-            using (SCardReader card = Connect("Reader A", SCardShareMode.Shared, SCardProtocol.T0))
+            using (SCardReader card = Connect("Reader B", SCardShareMode.Exclusive, SCardProtocol.T0))
             {
                 Assert.Equal(SCardProtocol.T0, card.ActiveProtocol);
-                card.Connect("Reader A", SCardShareMode.Shared, SCardProtocol.Tx);
+                card.Connect("Reader B", SCardShareMode.Exclusive, SCardProtocol.Tx);
                 Assert.Equal(SCardProtocol.T1, card.ActiveProtocol);
             }
         }
@@ -62,15 +61,6 @@ namespace PCSC.Tests
             second.Dispose();
             using (Connect("Reader B", SCardShareMode.Exclusive, SCardProtocol.T1))
             {
-            }
-        }
-
-        [Fact]
-        public void ConnectAgainDropsThePreviousConnection()
-        {
-            using (SCardReader card = Connect("Reader B", SCardShareMode.Exclusive, SCardProtocol.T1))
-            {
-                card.Connect("Reader B", SCardShareMode.Exclusive, SCardProtocol.T1);
             }
         }
 
@@ -108,6 +98,8 @@ namespace PCSC.Tests
         {
             SCardReader card = new SCardReader(_context);
             Assert.Throws<SCardException>(() => card.Transmit(new byte[] { 0x00, 0xB0, 0x00, 0x00, 0x01 }));
+            Assert.Throws<SCardException>(() => card.Connect("No Reader", SCardShareMode.Shared, SCardProtocol.T1));
+            Assert.Throws<SCardException>(() => card.Transmit(new byte[] { 0x00, 0xB0, 0x00, 0x00, 0x01 }));
 
             card.Connect("Reader C", SCardShareMode.Shared, SCardProtocol.T1);
             byte[] response = null;
@@ -144,16 +136,6 @@ namespace PCSC.Tests
                 Assert.Throws<SCardException>(() => card.GetAttrib(SCardAttribute.VendorName));
                 card.SetAttrib(SCardAttribute.VendorName, new byte[] { 0x41, 0x42 });
                 Assert.Equal(new byte[] { 0x41, 0x42 }, card.GetAttrib(SCardAttribute.VendorName));
-            }
-        }
-
-        [Fact]
-        public void FailedConnectThrowsSCardException()
-        {
-            using (SCardReader card = new SCardReader(_context))
-            {
-                Assert.Throws<SCardException>(() => card.Connect("No Reader", SCardShareMode.Shared, SCardProtocol.T1));
-                Assert.Equal(SCardProtocol.Undefined, card.ActiveProtocol);
             }
         }
     }

@@ -81,7 +81,7 @@ namespace PCSC
         /// SCardIsValidContext reporting a bad handle as 6.
         /// </summary>
         public const int ERROR_INVALID_HANDLE = 6;
-        public const int ERROR_BROKEN_PIPE = 0x109;
+        public const int ERROR_BROKEN_PIPE = 109;
 
         /// <summary>
         /// Smart-card codes have the top bit set, so they exceed int.MaxValue. unchecked

@@ -214,7 +214,7 @@ namespace PCSC
                     // Null, empty and whitespace-only group names are skipped, not sent.
                     if (group != null && group.Trim().Length>0)
                     {
-                        byte[] gbytes = ASCIIEncoding.Unicode.GetBytes(group);
+                        byte[] gbytes = Encoding.Unicode.GetBytes(group);
                         b.AddRange(gbytes);
                         // Each name is closed by a UTF-16 zero character, two zero bytes.
                         b.Add(0);
@@ -272,7 +272,7 @@ namespace PCSC
             // The result is a multi-string: names separated by one zero character and closed by an
             // extra one. For example, "A\0B\0\0" splits into "A", "B", "" and "", and the loop
             // keeps only "A" and "B".
-            string readersBuffer = ASCIIEncoding.Unicode.GetString(readersBytes);
+            string readersBuffer = Encoding.Unicode.GetString(readersBytes);
             string[] readersList = readersBuffer.Split((char)0);
 
             List<string> list = new List<string>();
@@ -343,7 +343,7 @@ namespace PCSC
                 throw new SCardException(new Win32Exception(retval).Message);
             }
 
-            string groupsBuffer = ASCIIEncoding.Unicode.GetString(groupsBytes);
+            string groupsBuffer = Encoding.Unicode.GetString(groupsBytes);
             // Same multi-string layout as the reader list. The empty pieces from the terminators
             // are dropped below.
             string[] groupsList = groupsBuffer.Split((char)0);

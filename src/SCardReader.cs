@@ -104,12 +104,12 @@ namespace PCSC
             // note: as string is immutable, we need to do the conversion
             // to unicode ourselves and avoid dual allocating the string
             // once by the marshaller and once by the native call.
-            int byteCount = ASCIIEncoding.Unicode.GetByteCount(reader);
+            int byteCount = Encoding.Unicode.GetByteCount(reader);
             // The two extra bytes stay zero and form the UTF-16 terminator the native call needs.
             // For example, "ACR" takes 6 bytes plus 2, giving 8. A null reader name throws
             // ArgumentNullException in GetByteCount.
             byte[] readerBytes = new byte[byteCount + 2];
-            ASCIIEncoding.Unicode.GetBytes(
+            Encoding.Unicode.GetBytes(
                 reader, 0, reader.Length, readerBytes, 0);
 
             // cast parameters
